@@ -1,0 +1,17 @@
+using System.Windows;
+using Nortaza.Documents;
+using Nortaza.Gateway;
+using Nortaza.Utilities;
+
+namespace EnOceanBacNetTool.Documents
+{
+    /// <summary>
+    /// Binds the generic container to the gateway document type. It adds no behaviour of its own.
+    /// </summary>
+    public class GatewayDocumentContainer : DocumentContainer<IEnOceanBacNetGateway>
+    {
+        public GatewayDocumentContainer(IDocument<IEnOceanBacNetGateway> document) : base(document)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Nortaza.UndoRedo
+{
+    public interface IHaveProgressInfo
+    {
+        ProgressInfo ProgressInfo { get; }
+        event ProgressChangedEventHandler ProgressChanged;
+    }
+}

@@ -1,0 +1,7 @@
+using Nortaza.Data;
+
+namespace Nortaza.UndoRedo
+{
+    public delegate void ProgressChangedEventHandler(object sender, MyProgressChangedEventArgs e);
+
+}
