@@ -1,7 +1,6 @@
 using System.Windows;
 using Nortaza.Documents;
 using Nortaza.Gateway;
-using Nortaza.Utilities;
 
 namespace EnOceanBacNetTool.Documents
 {

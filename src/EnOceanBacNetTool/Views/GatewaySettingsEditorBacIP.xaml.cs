@@ -117,7 +117,7 @@ namespace EnOceanBacNetTool.Views
         private void ValuesRefreshed(object sender, DataRefreshedEventArgs e)
         {
             // Don't mess with any changes that have not been written yet.
-            PassToUIThread(Dispatcher, new System.Action(delegate
+            Dispatcher.PassToUIThread(new System.Action(delegate
             {
                 // Skip a refresh while the user has unsaved edits. Otherwise the reload would
                 // overwrite them. Once they are saved or cancelled, later refreshes show gateway
@@ -230,7 +230,7 @@ namespace EnOceanBacNetTool.Views
             var newData = new GatewaySettings();
             // This method runs on a worker thread from Button_Save_Click. WPF controls may only be
             // read on the UI thread, so all control reads go through the dispatcher.
-            PassToUIThread(Dispatcher, new System.Action(
+            Dispatcher.PassToUIThread(new System.Action(
                     () =>
                     {
                         // Values from the DHCP settings.

@@ -7,7 +7,6 @@ namespace EnOceanBacNetTool.Views
   using System.Windows.Controls;
   using System.Windows.Input;
 
-  using Nortaza.Helpers.Octets;
   using System.Threading;
   using Nortaza.Gateway;
   using Nortaza.Gateway.EnOcean.BacNet;

@@ -4,7 +4,7 @@ namespace Nortaza.Info
     /// Read-only data source for the About dialog. String members may be empty when the information
     /// is not defined, and each link member pairs a display text with its URI.
     /// </summary>
-    internal interface IAboutProvider
+    public interface IAboutProvider
     {
         /// <summary>
         /// Gets directory of the current executable.

@@ -9,6 +9,7 @@ using Nortaza.Data;
 using Nortaza.UndoRedo;
 using Nortaza.IO;
 using Nortaza.Gateway;
+using ProgressInfo = Nortaza.Data.ProgressInfo;
 
 namespace Nortaza.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Device.Net;
-using Hid.Net;
 
 using System.Windows;
 using static Nortaza.IO.Communication.Communicator;

@@ -1,0 +1,104 @@
+using System;
+
+namespace Nortaza.Gateway.EnOcean.BacNet
+{
+    /// <summary>
+    /// A receive channel: the configuration that maps an EnOcean sensor to the gateway's values,
+    /// and the volatile values of its last telegram. XmlSerializer carries the configuration and
+    /// the channel number only.
+    /// </summary>
+    public class RxChannel
+    {
+        private int updateLevel;
+        private bool refreshHeld;
+
+        public int ChannelNumber { get; set; }
+
+        /// <summary>0 for an empty channel.</summary>
+        public int IsAssigned { get; set; }
+        public string Label { get; set; } = "";
+        public EnOceanID SenderID { get; set; }
+        /// <summary>The ID that the gateway sends with for this channel.</summary>
+        public EnOceanID MyID { get; set; }
+        public Eep Eep { get; set; }
+        public Manufacturer Manufacturer { get; set; } = Manufacturer.None;
+        public bool IsSimulation { get; set; }
+
+        public bool IsEmpty => IsAssigned == 0;
+
+        public int V1 { get; internal set; }
+        public int V2 { get; internal set; }
+        public int V3 { get; internal set; }
+        public int V4 { get; internal set; }
+        public int V5 { get; internal set; }
+        public int V6 { get; internal set; }
+        public ErrorCode Status { get; internal set; }
+        /// <summary>Signal strength of the last telegram in dBm.</summary>
+        public int Signal { get; internal set; }
+        /// <summary>Telegrams received since the gateway started.</summary>
+        public int Counter { get; internal set; }
+        /// <summary>Seconds since the last telegram.</summary>
+        public int Elapsed { get; internal set; }
+
+        /// <summary>Raised with RxChannels when the configuration is taken from another channel.</summary>
+        public event EventHandler<DataRefreshedEventArgs> DataRefreshed;
+
+        public bool ConfigEquals(RxChannel other)
+        {
+            return other != null
+                && IsAssigned == other.IsAssigned
+                && Label == other.Label
+                && SenderID == other.SenderID
+                && MyID == other.MyID
+                && Eep.Equals(other.Eep)
+                && Manufacturer == other.Manufacturer
+                && IsSimulation == other.IsSimulation;
+        }
+
+        /// <summary>A copy of the configuration and values, without listeners.</summary>
+        public RxChannel Clone()
+        {
+            var clone = (RxChannel)MemberwiseClone();
+            clone.DataRefreshed = null;
+            clone.updateLevel = 0;
+            clone.refreshHeld = false;
+            return clone;
+        }
+
+        /// <summary>Takes every configuration field but the channel number.</summary>
+        public void GetConfigFrom(RxChannel other)
+        {
+            IsAssigned = other.IsAssigned;
+            Label = other.Label;
+            SenderID = other.SenderID;
+            MyID = other.MyID;
+            Eep = other.Eep;
+            Manufacturer = other.Manufacturer;
+            IsSimulation = other.IsSimulation;
+            OnDataRefreshed();
+        }
+
+        /// <summary>Holds DataRefreshed back until the matching EndUpdate.</summary>
+        public void BeginUpdate()
+        {
+            updateLevel++;
+        }
+
+        public void EndUpdate()
+        {
+            if (--updateLevel == 0 && refreshHeld)
+            {
+                refreshHeld = false;
+                OnDataRefreshed();
+            }
+        }
+
+        private void OnDataRefreshed()
+        {
+            if (updateLevel > 0)
+                refreshHeld = true;
+            else
+                DataRefreshed?.Invoke(this, new DataRefreshedEventArgs(DataRefreshedType.RxChannels));
+        }
+    }
+}
