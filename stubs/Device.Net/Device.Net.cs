@@ -111,9 +111,13 @@ namespace Device.Net
         public event EventHandler<DeviceEventArgs> DeviceInitialized;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
 
+        /// <summary>The devices attached now are found before Start returns.</summary>
         public void Start()
         {
-            timer = timer ?? new Timer(_ => Poll(), null, 0, pollMilliseconds);
+            if (timer != null)
+                return;
+            Poll();
+            timer = new Timer(_ => Poll(), null, pollMilliseconds, pollMilliseconds);
         }
 
         private void Poll()

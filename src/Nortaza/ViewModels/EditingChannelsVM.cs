@@ -96,9 +96,9 @@ namespace Nortaza.ViewModels
             }
         }
 
-        public bool CanUndo => false;
+        public bool CanUndo => !isBusy && document.UndoRedoHistory.CanUndo;
 
-        public bool CanRedo => false;
+        public bool CanRedo => !isBusy && document.UndoRedoHistory.CanRedo;
 
         public bool CanCopy => SelectedChannelListener.FirstSelectedChannel > -1;
 
@@ -135,10 +135,12 @@ namespace Nortaza.ViewModels
 
         public void Undo()
         {
+            document.UndoRedoHistory.Undo();
         }
 
         public void Redo()
         {
+            document.UndoRedoHistory.Redo();
         }
 
         public void Copy()

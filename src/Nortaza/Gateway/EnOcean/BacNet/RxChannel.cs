@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Nortaza.Gateway.EnOcean.BacNet
 {
@@ -26,18 +27,28 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
         public bool IsEmpty => IsAssigned == 0;
 
+        [XmlIgnore]
         public int V1 { get; internal set; }
+        [XmlIgnore]
         public int V2 { get; internal set; }
+        [XmlIgnore]
         public int V3 { get; internal set; }
+        [XmlIgnore]
         public int V4 { get; internal set; }
+        [XmlIgnore]
         public int V5 { get; internal set; }
+        [XmlIgnore]
         public int V6 { get; internal set; }
+        [XmlIgnore]
         public ErrorCode Status { get; internal set; }
         /// <summary>Signal strength of the last telegram in dBm.</summary>
+        [XmlIgnore]
         public int Signal { get; internal set; }
         /// <summary>Telegrams received since the gateway started.</summary>
+        [XmlIgnore]
         public int Counter { get; internal set; }
         /// <summary>Seconds since the last telegram.</summary>
+        [XmlIgnore]
         public int Elapsed { get; internal set; }
 
         /// <summary>Raised with RxChannels when the configuration is taken from another channel.</summary>
