@@ -163,7 +163,7 @@ namespace Hid.Net.Windows
             {
                 int config = ChannelConfig(chNum);
                 if (config + ChannelConfigSize > address && config < address + values.Length)
-                    registers[ChannelValues(chNum) + ValuesStatus] = (ushort)(registers[config] == 0 ? ErrorCode.None : ErrorCode.Normal);
+                    ResetStatus(chNum);
             }
             if (address <= CommandAddress && CommandAddress < address + values.Length)
                 registers[CommandResultAddress] = Run((CmdNO)registers[CommandAddress], registers[CommandAddress + 1]) ? CommandAccepted : CommandRefused;
@@ -210,7 +210,13 @@ namespace Hid.Net.Windows
             Array.Clear(lastTelegram, 0, lastTelegram.Length);
             learnChannel = NoChannel;
             for (int chNum = Consts.ChannelOffset; chNum < Consts.ChannelOffset + Consts.RxChannelMax; chNum++)
-                registers[ChannelValues(chNum) + ValuesStatus] = (ushort)(registers[ChannelConfig(chNum)] == 0 ? ErrorCode.None : ErrorCode.Normal);
+                ResetStatus(chNum);
+        }
+
+        /// <summary>An assigned channel waits for its first telegram; an empty one has no state.</summary>
+        private void ResetStatus(int chNum)
+        {
+            registers[ChannelValues(chNum) + ValuesStatus] = (ushort)(registers[ChannelConfig(chNum)] == 0 ? ErrorCode.None : ErrorCode.Normal);
         }
 
         private void UpdateElapsed()
