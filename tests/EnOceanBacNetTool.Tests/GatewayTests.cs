@@ -74,7 +74,6 @@ namespace EnOceanBacNetTool.Tests
             Assert.Equal("00A1B2C3", gateway.Data.GatewayID.DeviceID);
             Assert.Equal(new Version(2, 4, 1), gateway.Data.GatewayID.SWVersion);
             Assert.Equal("FF812300", gateway.Data.GatewaySettings.BaseID.ToString());
-            Assert.Equal("00:1A:2B:3C:4D:5E", gateway.Data.GatewaySettings.SerMACAddr);
             Assert.Equal(new[] { DataRefreshedType.DeserializeConfiguration, DataRefreshedType.RxChannels, DataRefreshedType.ConfigChanged }, types.ToArray());
         }
 

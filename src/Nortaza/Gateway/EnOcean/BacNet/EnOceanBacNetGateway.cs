@@ -120,15 +120,16 @@ namespace Nortaza.Gateway.EnOcean.BacNet
         }
 
         /// <summary>
-        /// Reads the new-device block and the values of all channels, then raises VolatileChanged
+        /// Reads the values of all channels and then the new-device block, so that a telegram seen
+        /// in a channel is in the block too. Then it raises VolatileChanged
         /// and RxTelegramReceived for each channel whose counter moved. Offline it does nothing.
         /// </summary>
         private void Poll()
         {
             if (master == null)
                 return;
-            var newDevice = master.Send03(RegisterMap.NewDeviceAddress, RegisterMap.NewDeviceSize);
             var values = master.Send03(RegisterMap.ChannelValuesAddress, Consts.RxChannelMax * RegisterMap.ChannelValuesSize);
+            var newDevice = master.Send03(RegisterMap.NewDeviceAddress, RegisterMap.NewDeviceSize);
             RegisterMap.ReadNewDevice(newDevice, Data.NewDevice);
             var received = new List<RxChannel>();
             for (int i = 0; i < Consts.RxChannelMax; i++)
