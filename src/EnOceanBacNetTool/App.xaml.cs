@@ -112,7 +112,8 @@ namespace EnOceanBacNetTool {
         }
 
         public void FlushDebugOutput() {
-
+            // Trace and Debug share their listeners, and Trace.Flush is kept in release builds.
+            Trace.Flush();
         }
 
         protected override void OnExit(ExitEventArgs e) {
@@ -148,9 +149,13 @@ namespace EnOceanBacNetTool {
                 // communicator is not an IDevice, "as" yields null and the gateway has no device.
                 Gateway = CreateData(Communicator as Gateway.IO.IDevice);
                 await System.Threading.Tasks.Task.Run(() => {
+                    // Loads the configuration before polling starts, as the factory reset does.
+                    ((Gateway.IEnOceanBacNetGateway)Gateway).LoadConfig(CancellationToken.None);
+                    ((Gateway.IPollable)Gateway).GetPoller().StartPolling();
                 });
             };
             Communicator.OnDisconnected += (object sender, EventArgs eA) => {
+                ((Gateway.IPollable)Gateway).GetPoller().StopPolling();
             };
         }
         private void InitData() {

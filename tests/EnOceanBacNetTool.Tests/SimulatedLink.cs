@@ -6,6 +6,10 @@ using Hid.Net.Windows;
 using Nortaza.Gateway;
 using Nortaza.Gateway.EnOcean.BacNet;
 using Nortaza.IO.Communication;
+using Xunit;
+
+// The tests share one simulated gateway, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EnOceanBacNetTool.Tests
 {
@@ -21,16 +25,16 @@ namespace EnOceanBacNetTool.Tests
 
         public static SimulatedGateway Device => WindowsHidDeviceFactory.Gateway;
 
-        public static HidCommunicator NewCommunicator()
+        public static HidCommunicator NewCommunicator(ApplicationSettingsBase settings = null)
         {
             WindowsHidDeviceFactory.Register(new DebugLogger(), new DebugTracer());
-            return new HidCommunicator(new NoSettings());
+            return new HidCommunicator(settings ?? new NoSettings());
         }
 
-        public static HidCommunicator Connect()
+        public static HidCommunicator Connect(ApplicationSettingsBase settings = null)
         {
             Device.IsAttached = true;
-            var communicator = NewCommunicator();
+            var communicator = NewCommunicator(settings);
             communicator.ConnectAsync().Wait();
             return communicator;
         }

@@ -98,7 +98,7 @@ namespace EnOceanBacNetTool.Views
         private async Task<List<IDevice>> GetDevicesAsync()
         {
             // Only HID devices with exactly this vendor and product id are listed.
-            var filterDeviceDefinitions = new List<FilterDeviceDefinition> { new FilterDeviceDefinition { DeviceType = DeviceType.Hid, VendorId = 0x0483, ProductId = 0x5740 } };
+            var filterDeviceDefinitions = new List<FilterDeviceDefinition> { new FilterDeviceDefinition { DeviceType = DeviceType.Hid, VendorId = 0x0483, ProductId = 0x5750 } };
             return await DeviceManager.Current.GetDevicesAsync(filterDeviceDefinitions);
         }
         

@@ -246,6 +246,7 @@ namespace EnOceanBacNetTool.Views
                         // Values from the BacNet settings.
                         newData.COVMode = ct<COV>(cb_CovMode.SelectedItem);
                         newData.InstanceNumber = (int)nbox_InstanceNum.Value;
+                        newData.Timeout = (int)nbox_Timeout.Value;
                         newData.NumOfRetries = (int)nbox_NumOfRetries.Value;
                         newData.Name = tbox_Name.Text;
                         newData.Location = tbox_Location.Text;
