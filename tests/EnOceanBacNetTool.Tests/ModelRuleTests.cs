@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using Nortaza.Gateway.EnOcean;
 using Nortaza.Gateway.EnOcean.BacNet;
 using Nortaza.Gateway.EnOcean.Modbus.EnOcModbus;
+using Nortaza.Wpf.I18n;
 using Xunit;
 
 namespace EnOceanBacNetTool.Tests
@@ -102,6 +103,14 @@ namespace EnOceanBacNetTool.Tests
             clone.GetConfigFrom(new RxChannel());
             Assert.Equal(1, refreshes);
             Assert.False(clone.ConfigEquals(target));
+        }
+
+        [Fact]
+        public void TranslationsComeFromTheLibraryStrings()
+        {
+            Assert.Equal("Communication Settings (Modbus RTU Master)", new LStrExtension { Format = "[CommParams] (Modbus RTU Master)" }.ProvideValue(null));
+            Assert.Equal("Slave address", new TrExtension { Text = "SlaveAddress" }.ProvideValue(null));
+            Assert.Equal("NoSuchKey", Localize.Translate("Nortaza.Gateway", "NoSuchKey"));
         }
     }
 }

@@ -74,6 +74,16 @@ namespace EnOceanBacNetTool.Tests.ModbusRtu
         }
 
         [Fact]
+        public async Task ExceptionResponseThrowsWithItsCode()
+        {
+            await _communicator.ConnectAsync();
+
+            var error = Assert.Throws<IOException>(() => _communicator.Send06(5000, 1));
+            Assert.Equal((byte)2, error.Data["ExceptionCode"]);
+            Assert.Equal(ConnectionState.Error, _communicator.Status.ConnectionState);
+        }
+
+        [Fact]
         public async Task NoAnswerIsReportedAsTimeout()
         {
             await _communicator.ConnectAsync();

@@ -83,7 +83,13 @@ namespace EnOceanBacNetTool.Tests.ModbusRtu
         {
             int start = data[0] << 8 | data[1], n = data[2] << 8 | data[3];
             byte[] body;
-            switch (function)
+            if (start + (function == 6 ? 1 : n) > Registers.Length)
+            {
+                // Illegal data address: an exception response carries only the code.
+                function |= 0x80;
+                body = new byte[] { 2 };
+            }
+            else switch (function)
             {
                 case 3:
                     body = new byte[1 + 2 * n];
