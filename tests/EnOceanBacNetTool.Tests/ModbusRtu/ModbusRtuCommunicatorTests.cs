@@ -18,7 +18,7 @@ namespace EnOceanBacNetTool.Tests.ModbusRtu
 
         public ModbusRtuCommunicatorTests()
         {
-            var settings = new TestSerialSettings();
+            var settings = new EnOceanBacNetTool.Properties.Settings();
             _communicator = new ModbusRTUCommunicator(settings);
             // Each assignment raises PropertyChanged, which the communicator maps to its port.
             settings.PortName = _slave.MasterPortName;
