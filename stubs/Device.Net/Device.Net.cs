@@ -69,12 +69,13 @@ namespace Device.Net
                 factories.Add(factory);
         }
 
+        /// <summary>The attached devices that match any of the filters, found at once.</summary>
         public Task<List<IDevice>> GetDevicesAsync(IList<FilterDeviceDefinition> filters)
         {
             IDeviceFactory[] registered;
             lock (factories)
                 registered = factories.ToArray();
-            return Task.Run(() => registered.SelectMany(f => f.GetConnectedDevices())
+            return Task.FromResult(registered.SelectMany(f => f.GetConnectedDevices())
                 .Where(d => filters.Any(f => f.Matches(d))).ToList());
         }
     }

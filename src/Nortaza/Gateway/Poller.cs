@@ -21,8 +21,6 @@ namespace Nortaza.Gateway
 
         public int PollingInterval { get; set; } = 1000;
 
-        public bool IsPolling => timer != null;
-
         public void StartPolling()
         {
             lock (sync)
