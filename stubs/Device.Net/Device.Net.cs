@@ -112,12 +112,11 @@ namespace Device.Net
         public event EventHandler<DeviceEventArgs> DeviceInitialized;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
 
-        /// <summary>The devices attached now are found before Start returns.</summary>
+        /// <summary>The first poll runs one interval after Start, on the timer's thread.</summary>
         public void Start()
         {
             if (timer != null)
                 return;
-            Poll();
             timer = new Timer(_ => Poll(), null, pollMilliseconds, pollMilliseconds);
         }
 

@@ -47,12 +47,16 @@ namespace EnOceanBacNetTool.Tests
         }
 
         [Fact]
-        public void UnpluggingAndPluggingRaiseTheDeviceEvents()
+        public void AttachedDeviceAndUnpluggingAndPluggingRaiseTheDeviceEvents()
         {
             var communicator = SimulatedLink.Connect();
-            bool gone = false, back = false;
+            bool found = false, gone = false, back = false;
+            communicator.DeviceInitialized += (s, e) => found = true;
             communicator.DeviceDisconnected += (s, e) => gone = true;
 
+            // The device attached at start is reported when the listener first polls, after the
+            // handlers are attached: the app's automatic connect.
+            Assert.True(SimulatedLink.WaitFor(() => found, 8000));
             SimulatedLink.Device.IsAttached = false;
             Assert.True(SimulatedLink.WaitFor(() => gone, 8000));
             Assert.Empty(communicator.DeviceList);
@@ -191,12 +195,27 @@ namespace EnOceanBacNetTool.Tests
         {
             var gateway = SimulatedLink.ResetGateway();
 
-            Assert.True(gateway.SimpleCommand((byte)CmdNO.LearnMode, 7));
-            SimulatedLink.Device.PlayTelegram(Sensor, Temperature, -70, 200);
-            gateway.LoadConfig(CancellationToken.None);
-
             var channel = gateway.Data.Channels[6];
-            Assert.Equal((1, Sensor, Temperature), (channel.IsAssigned, channel.SenderID, channel.Eep));
+            var types = new List<DataRefreshedType>();
+            gateway.DataRefreshed += (s, e) => { if (e.EventType != DataRefreshedType.VolatileChanged) types.Add(e.EventType); };
+            int channelEvents = 0;
+            channel.DataRefreshed += (s, e) => channelEvents++;
+            var poller = gateway.GetPoller();
+            poller.PollingInterval = 50;
+            poller.StartPolling();
+            try
+            {
+                Assert.True(gateway.SimpleCommand((byte)CmdNO.LearnMode, 7));
+                SimulatedLink.Device.PlayTelegram(Sensor, Temperature, -70, 200);
+                Assert.True(SimulatedLink.WaitFor(() => channel.Counter > 0));
+            }
+            finally
+            {
+                poller.StopPolling();
+            }
+
+            Assert.Equal((1, Sensor, Temperature, 1), (channel.IsAssigned, channel.SenderID, channel.Eep, channelEvents));
+            Assert.Equal(new[] { DataRefreshedType.RxChannels, DataRefreshedType.ConfigChanged }, types.ToArray());
             Assert.False(gateway.SimpleCommand((byte)CmdNO.SendTeachIn, 7));
         }
 

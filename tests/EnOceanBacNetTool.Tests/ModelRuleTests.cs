@@ -70,7 +70,7 @@ namespace EnOceanBacNetTool.Tests
             {
                 new RxChannel { ChannelNumber = 3, IsAssigned = 1, Label = "Office", SenderID = new EnOceanID(0x0180A3F2),
                     MyID = new EnOceanID(0xFF812301), Eep = new Eep(0xA5, 0x04, 0x01), Manufacturer = Manufacturer.Thermokon, IsSimulation = true },
-                new RxChannel { ChannelNumber = 4 },
+                new RxChannel { ChannelNumber = 4, Manufacturer = (Manufacturer)0x046 },
             };
             var serializer = new XmlSerializer(typeof(List<RxChannel>));
             var text = new StringWriter();
@@ -82,6 +82,7 @@ namespace EnOceanBacNetTool.Tests
             Assert.True(copy[0].ConfigEquals(channels[0]));
             Assert.Equal(3, copy[0].ChannelNumber);
             Assert.True(copy[1].IsEmpty);
+            Assert.Equal((Manufacturer)0x046, copy[1].Manufacturer);
         }
 
         [Fact]

@@ -119,10 +119,12 @@ namespace EnOceanBacNetTool.Views
             // Don't mess with any changes that have not been written yet.
             Dispatcher.PassToUIThread(new System.Action(delegate
             {
+                // Only configuration changes reload the form, as the MS/TP editor does, so the
+                // poll's value refreshes never overwrite a number still being typed.
                 // Skip a refresh while the user has unsaved edits. Otherwise the reload would
                 // overwrite them. Once they are saved or cancelled, later refreshes show gateway
                 // data again.
-                if (!_changed)
+                if ((e.EventType == DataRefreshedType.ConfigChanged) && !_changed)
                 {
                     LoadSettings();
                 }

@@ -83,8 +83,8 @@ namespace EnOceanBacNetTool.Views
                         this.ChannelViewModel.SetTargetChannel(firstSelectedIndex + this.ChannelOffset);
                         if (firstSelectedIndex != channelIndex)
                         {
-                            // -1 means no channel was shown before, so there is nothing to
-                            // unsubscribe.
+                            // A negative index means no channel was shown before, so there is
+                            // nothing to unsubscribe.
                             if (channelIndex > -1)
                             {
                                 this._gateway.Data.Channels[channelIndex].DataRefreshed

@@ -75,14 +75,11 @@ namespace Nortaza.Gateway.EnOcean.BacNet
             RegisterMap.ReadSettings(m.Send03(RegisterMap.SettingsAddress, RegisterMap.SettingsSize), Data.GatewaySettings);
             RegisterMap.ReadNewDevice(m.Send03(RegisterMap.NewDeviceAddress, RegisterMap.NewDeviceSize), Data.NewDevice);
             cancellationToken.ThrowIfCancellationRequested();
-            var config = m.Send03(RegisterMap.ChannelConfigAddress, Consts.RxChannelMax * RegisterMap.ChannelConfigSize);
+            ReadChannelConfigs(m);
             cancellationToken.ThrowIfCancellationRequested();
             var values = m.Send03(RegisterMap.ChannelValuesAddress, Consts.RxChannelMax * RegisterMap.ChannelValuesSize);
             for (int i = 0; i < Consts.RxChannelMax; i++)
-            {
                 RegisterMap.ReadValues(values, i * RegisterMap.ChannelValuesSize, Data.Channels[i]);
-                Data.Channels[i].GetConfigFrom(RegisterMap.ReadChannelConfig(config, i * RegisterMap.ChannelConfigSize));
-            }
             OnDataRefreshed(DataRefreshedType.DeserializeConfiguration);
             OnDataRefreshed(DataRefreshedType.RxChannels);
             OnDataRefreshed(DataRefreshedType.ConfigChanged);
@@ -121,8 +118,10 @@ namespace Nortaza.Gateway.EnOcean.BacNet
 
         /// <summary>
         /// Reads the values of all channels and then the new-device block, so that a telegram seen
-        /// in a channel is in the block too. Then it raises VolatileChanged
-        /// and RxTelegramReceived for each channel whose counter moved. Offline it does nothing.
+        /// in a channel is in the block too. When the block's counter moved, a device was heard and
+        /// may have been taught in, so the channel configurations are read back before the values
+        /// are taken. Then it raises VolatileChanged and RxTelegramReceived for each channel whose
+        /// counter moved. Offline it does nothing.
         /// </summary>
         private void Poll()
         {
@@ -130,7 +129,13 @@ namespace Nortaza.Gateway.EnOcean.BacNet
                 return;
             var values = master.Send03(RegisterMap.ChannelValuesAddress, Consts.RxChannelMax * RegisterMap.ChannelValuesSize);
             var newDevice = master.Send03(RegisterMap.NewDeviceAddress, RegisterMap.NewDeviceSize);
+            int deviceCounter = Data.NewDevice.TelegramCounter;
             RegisterMap.ReadNewDevice(newDevice, Data.NewDevice);
+            if (Data.NewDevice.TelegramCounter != deviceCounter && ReadChannelConfigs(master))
+            {
+                OnDataRefreshed(DataRefreshedType.RxChannels);
+                OnDataRefreshed(DataRefreshedType.ConfigChanged);
+            }
             var received = new List<RxChannel>();
             for (int i = 0; i < Consts.RxChannelMax; i++)
             {
@@ -144,6 +149,26 @@ namespace Nortaza.Gateway.EnOcean.BacNet
             var now = DateTime.Now;
             foreach (var channel in received)
                 RxTelegramReceived?.Invoke(this, new RadioEventArgs(channel, now));
+        }
+
+        /// <summary>
+        /// Reads every channel's configuration and updates in place (each raising its own event)
+        /// the channels whose configuration differs. True when any did.
+        /// </summary>
+        private bool ReadChannelConfigs(IModbusMaster m)
+        {
+            var config = m.Send03(RegisterMap.ChannelConfigAddress, Consts.RxChannelMax * RegisterMap.ChannelConfigSize);
+            bool changed = false;
+            for (int i = 0; i < Consts.RxChannelMax; i++)
+            {
+                var read = RegisterMap.ReadChannelConfig(config, i * RegisterMap.ChannelConfigSize);
+                if (!read.ConfigEquals(Data.Channels[i]))
+                {
+                    Data.Channels[i].GetConfigFrom(read);
+                    changed = true;
+                }
+            }
+            return changed;
         }
     }
 }

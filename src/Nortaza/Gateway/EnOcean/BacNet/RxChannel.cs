@@ -13,7 +13,8 @@ namespace Nortaza.Gateway.EnOcean.BacNet
         private int updateLevel;
         private bool refreshHeld;
 
-        public int ChannelNumber { get; set; }
+        /// <summary>-1 until a channel slot numbers it.</summary>
+        public int ChannelNumber { get; set; } = -1;
 
         /// <summary>0 for an empty channel.</summary>
         public int IsAssigned { get; set; }
@@ -22,7 +23,11 @@ namespace Nortaza.Gateway.EnOcean.BacNet
         /// <summary>The ID that the gateway sends with for this channel.</summary>
         public EnOceanID MyID { get; set; }
         public Eep Eep { get; set; }
+        /// <summary>Serialized as its number, as XmlSerializer refuses a number with no name.</summary>
+        [XmlIgnore]
         public Manufacturer Manufacturer { get; set; } = Manufacturer.None;
+        [XmlElement(nameof(Manufacturer))]
+        public int ManufacturerNumber { get => (int)Manufacturer; set => Manufacturer = (Manufacturer)value; }
         public bool IsSimulation { get; set; }
 
         public bool IsEmpty => IsAssigned == 0;
