@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -145,8 +146,9 @@ namespace EnOceanBacNetTool.Tests
         {
             var gateway = SimulatedLink.ResetGateway();
             gateway.SaveRxChannel(new RxChannel { IsAssigned = 1, SenderID = Sensor, Eep = Temperature }, 3);
-            var received = new List<RadioEventArgs>();
-            gateway.RxTelegramReceived += (s, e) => received.Add(e);
+            // The poller adds on its own thread, and a List may count an item before it holds it.
+            var received = new ConcurrentQueue<RadioEventArgs>();
+            gateway.RxTelegramReceived += (s, e) => received.Enqueue(e);
             var poller = gateway.GetPoller();
             poller.PollingInterval = 50;
             poller.StartPolling();
