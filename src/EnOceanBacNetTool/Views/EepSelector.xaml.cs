@@ -200,7 +200,10 @@ namespace EnOceanBacNetTool.Views
                 EepImage = EnOceanBacNetTool.Resources.EepDatabase.GetEepImage((byte)_rorg, (byte)_func, (byte)_type);
                 GenerateEvent("EepImage");
                 // Clearing the child lists also clears their selections, so their own handlers
-                // repeat the reset.
+                // repeat the reset. The setters' lists go back to empty, so Func and Type find no
+                // match in the lists of the EEP shown before.
+                funcList = defaultFuncList;
+                typeList = defaultTypeList;
                 ComboBox_Func.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
                 ComboBox_Type.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
                 return;
@@ -221,6 +224,7 @@ namespace EnOceanBacNetTool.Views
                 _type = defaultValue;
                 EepImage = EnOceanBacNetTool.Resources.EepDatabase.GetEepImage((byte)_rorg, (byte)_func, (byte)_type);
                 GenerateEvent("EepImage");
+                typeList = defaultTypeList;
                 ComboBox_Type.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
                 return;
             }

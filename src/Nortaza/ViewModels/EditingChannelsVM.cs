@@ -135,12 +135,33 @@ namespace Nortaza.ViewModels
 
         public void Undo()
         {
-            document.UndoRedoHistory.Undo();
+            RestoreInBackground(document.UndoRedoHistory.Undo);
         }
 
         public void Redo()
         {
-            document.UndoRedoHistory.Redo();
+            RestoreInBackground(document.UndoRedoHistory.Redo);
+        }
+
+        /// <summary>
+        /// Restoring writes channels to the gateway, so it runs on a worker as Paste and Delete do;
+        /// on the UI thread it could wait for the communicator while a poll waits for the UI.
+        /// </summary>
+        private void RestoreInBackground(Action restore)
+        {
+            var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
+            bw.DoWork += (s, e) =>
+            {
+                this.isBusy = true;
+                restore();
+            };
+            bw.RunWorkerCompleted += (s, e) =>
+            {
+                this.isBusy = false;
+                CommandManager.InvalidateRequerySuggested();
+                e.RaiseExceptionIfNecessary();
+            };
+            bw.RunWorkerAsync();
         }
 
         public void Copy()
