@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using EnOceanBacNetTool.Documents;
 using Nortaza.Documents;
+using Nortaza.Gateway;
+using Nortaza.Gateway.EnOcean.BacNet;
 using Nortaza.UndoRedo;
 using Nortaza.ViewModels;
 using Xunit;
@@ -11,6 +15,28 @@ namespace EnOceanBacNetTool.Tests
         private sealed class Box
         {
             public int Value { get; set; }
+        }
+
+        /// <summary>A channel list built as RxChannelsVM builds its rows: indexes from 0, channel numbers from 1.</summary>
+        private sealed class Rows : ChannelsVM<IEnOceanBacNetGateway, RxChannel>
+        {
+            public Rows() : base(new GatewayDocument()) { }
+            public override MinMax IndexBounds => new MinMax(0, Consts.RxChannelMax - 1);
+            protected override int ChannelOffset => Consts.ChannelOffset;
+            protected override ChannelVM<IEnOceanBacNetGateway, RxChannel> CreateChannelVM(IDocument<IEnOceanBacNetGateway> document, int chNum)
+                => new Row(document, document.Content.Data.Channels[chNum - ChannelOffset]);
+            protected override void DisplayConfig() { }
+            protected override void DisplayVolatile() { }
+        }
+
+        private sealed class Row : ChannelVM<IEnOceanBacNetGateway, RxChannel>
+        {
+            public Row(IDocument<IEnOceanBacNetGateway> document, RxChannel channel) : base(document, channel) { }
+            public override int ChannelNumber => channel.ChannelNumber;
+            public override ItemState ItemState => ItemState.Ok;
+            public override bool IsEmpty => channel.IsEmpty;
+            protected override void DisplayConfig() { }
+            protected override void DisplayVolatile() { }
         }
 
         private static void Change(UndoRedoHistory<Box> history, Box box, int value)
@@ -95,6 +121,16 @@ namespace EnOceanBacNetTool.Tests
             Assert.Equal((4, 1), (listener.FirstSelectedChannel, changes));
             listener.ChangeSelection(this, -1);
             Assert.Equal(-1, listener.FirstSelectedChannel);
+        }
+
+        [Fact]
+        public void ChannelListFindsEachChannelByItsNumber()
+        {
+            var rows = new Rows();
+
+            Assert.Equal(1, rows.GetChannelVM(1).ChannelNumber);
+            Assert.Equal(Consts.RxChannelMax, rows.GetChannelVM(Consts.RxChannelMax).ChannelNumber);
+            Assert.Throws<ArgumentException>(() => rows.GetChannelVM(0));
         }
     }
 }

@@ -76,6 +76,7 @@ namespace EnOceanBacNetTool.ViewModels
 			switch (man)
 			{
 				case Nortaza.Gateway.EnOcean.Manufacturer.None:
+					this.ManufacturerName = "";
 					break;
 				case Nortaza.Gateway.EnOcean.Manufacturer.NotAvailable:
 					this.ManufacturerName = man.ToString() ?? "";

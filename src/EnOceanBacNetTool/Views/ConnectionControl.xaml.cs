@@ -41,19 +41,29 @@ namespace EnOceanBacNetTool.Views
 
             // Device events are posted to the UI thread before the main window's Connect or
             // Disconnect command runs.
-            _communicator.DeviceInitialized += delegate (object s, EventArgs e)
+            EventHandler deviceInitialized = delegate (object s, EventArgs e)
             {
                 Nortaza.Wpf.Utility.PassToUIThread(Dispatcher, () =>
                 {
                     CustomCommands.Connect.Execute(null, Application.Current.MainWindow);
                 });
             };
-            _communicator.DeviceDisconnected += delegate (object s, EventArgs e)
+            EventHandler deviceDisconnected = delegate (object s, EventArgs e)
             {
                 Nortaza.Wpf.Utility.PassToUIThread(Dispatcher, () =>
                 {
                     CustomCommands.Disconnect.Execute(null, Application.Current.MainWindow);
                 });
+            };
+            _communicator.DeviceInitialized += deviceInitialized;
+            _communicator.DeviceDisconnected += deviceDisconnected;
+            // The communicator lives as long as the app, so a closed window's control lets go of
+            // it; else each one would stay alive and run Connect again at every arrival.
+            Unloaded += delegate
+            {
+                _communicator.PropertyChanged -= PropChanged;
+                _communicator.DeviceInitialized -= deviceInitialized;
+                _communicator.DeviceDisconnected -= deviceDisconnected;
             };
         }
 

@@ -203,20 +203,26 @@ namespace EnOceanBacNetTool.Views
       {
         dlg.OperationText = "Overwriting gateway configuration by factory settings...";
         // Polling stays stopped while the reset command is sent and the configuration is reloaded,
-        // and it is restarted only inside the worker after LoadConfig.
+        // and the worker restarts it at the end, also when the command or the reload fails.
         _gateway.GetPoller().StopPolling();
         await System.Threading.Tasks.Task.Run(() =>
         {
-          // There are fixed waits of 5 s before the command and 30 s after it, so the sequence
-          // takes at least 35 s before reloading.
-          Thread.Sleep(TimeSpan.FromSeconds(5));
-          _gateway.SimpleCommand((byte)CmdNO.Default, null);
-          Thread.Sleep(TimeSpan.FromSeconds(30));
-          // This runs on the worker thread, so the dialog text is set through the dispatcher.
-          Utility.PassToUIThread(this.Dispatcher,
-            () => dlg.OperationText = "Reloading gateway configuration...");
-          _gateway.LoadConfig(CancellationToken.None);
-          _gateway.GetPoller().StartPolling();
+          try
+          {
+            // There are fixed waits of 5 s before the command and 30 s after it, so the sequence
+            // takes at least 35 s before reloading.
+            Thread.Sleep(TimeSpan.FromSeconds(5));
+            _gateway.SimpleCommand((byte)CmdNO.Default, null);
+            Thread.Sleep(TimeSpan.FromSeconds(30));
+            // This runs on the worker thread, so the dialog text is set through the dispatcher.
+            Utility.PassToUIThread(this.Dispatcher,
+              () => dlg.OperationText = "Reloading gateway configuration...");
+            _gateway.LoadConfig(CancellationToken.None);
+          }
+          finally
+          {
+            _gateway.GetPoller().StartPolling();
+          }
         });
         dlg.Close();
         MessageBox.Show(dlg, "Factory reset done.", "Factory reset", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -31,6 +31,9 @@ namespace EnOceanBacNetTool.Views
             set
             {
                 this._document = value;
+                // The previous gateway's refreshes no longer reach this editor.
+                if (this._gateway != null)
+                    this._gateway.DataRefreshed -= this.ValuesRefreshed;
                 this._gateway = value.Content;
                 this._gateway.DataRefreshed += this.ValuesRefreshed;
 
@@ -67,6 +70,8 @@ namespace EnOceanBacNetTool.Views
                 if (firstSelectedChannel > -1)
                 {
                     this.ChannelViewModel.SetTargetChannel(firstSelectedChannel + this.ChannelOffset);
+                    this._gateway.Data.Channels[firstSelectedChannel].DataRefreshed
+                        += this.SelectedChannelDataRefreshed;
                 }
 
                 SelectedChannelListener.SelectionChanged += (s, e) =>

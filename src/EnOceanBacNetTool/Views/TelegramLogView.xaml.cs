@@ -240,49 +240,52 @@ namespace EnOceanBacNetTool.Views
                 0);
 
             var settings = new XmlWriterSettings { Indent = true };
-            var writer = XmlWriter.Create(fileName, settings);
-            writer.WriteStartDocument();
-            writer.WriteStartElement("TelegramLog");
-
-            // attributes
-            writer.WriteAttributeString("appName", App.CurrentApp.AboutProvider.Title);
-            writer.WriteAttributeString("appVersion", App.CurrentApp.AboutProvider.Version);
-            writer.WriteAttributeString("exportDate", DateTime.Now.ToString("O"));
-            // The xsi prefix has to be declared first so that the next attribute binds to the
-            // schema-instance namespace.
-            writer.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
-            writer.WriteAttributeString("xsi", "noNamespaceSchemaLocation", null, schemaFile);
-
-
-            // Log Items
-            foreach (var item in logItems)
+            // Disposing closes the file even when writing an item fails.
+            using (var writer = XmlWriter.Create(fileName, settings))
             {
-                writer.WriteStartElement("Item");
-                writer.WriteAttributeString("Channel", item.Channel.ToString());
-                writer.WriteAttributeString("Direction", item.Direction.ToString());
-                // This format matches the Time column's StringFormat in the grid.
-                writer.WriteAttributeString("DateTime", item.LogTime.ToString(@"yyyy-MM-dd HH:mm:ss.fff"));
-                writer.WriteAttributeString("SenderID", item.SenderID.ToString());
-                writer.WriteAttributeString("DestinationID", item.DestinationID.NullableToString());
-                writer.WriteAttributeString("Eep", item.Eep.ToString());
-                writer.WriteAttributeString("V1", item.V1.ToString());
-                writer.WriteAttributeString("V2", item.V2.ToString());
-                writer.WriteAttributeString("V3", item.V3.ToString());
-                writer.WriteAttributeString("V4", item.V4.ToString());
-                writer.WriteAttributeString("V5", item.V5.ToString());
-                writer.WriteAttributeString("V6", item.V6.ToString());
-                var ss = item.Signal.NullableToString();
-                writer.WriteAttributeString("Signal", ss);
-                writer.WriteAttributeString("Counter", item.Counter.NullableToString());
+                writer.WriteStartDocument();
+                writer.WriteStartElement("TelegramLog");
+
+                // attributes
+                writer.WriteAttributeString("appName", App.CurrentApp.AboutProvider.Title);
+                writer.WriteAttributeString("appVersion", App.CurrentApp.AboutProvider.Version);
+                writer.WriteAttributeString("exportDate", DateTime.Now.ToString("O"));
+                // The xsi prefix has to be declared first so that the next attribute binds to the
+                // schema-instance namespace.
+                writer.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
+                writer.WriteAttributeString("xsi", "noNamespaceSchemaLocation", null, schemaFile);
+
+
+                // Log Items
+                foreach (var item in logItems)
+                {
+                    writer.WriteStartElement("Item");
+                    writer.WriteAttributeString("Channel", item.Channel.ToString());
+                    writer.WriteAttributeString("Direction", item.Direction.ToString());
+                    // This format matches the Time column's StringFormat in the grid.
+                    writer.WriteAttributeString("DateTime", item.LogTime.ToString(@"yyyy-MM-dd HH:mm:ss.fff"));
+                    writer.WriteAttributeString("SenderID", item.SenderID.ToString());
+                    writer.WriteAttributeString("DestinationID", item.DestinationID.NullableToString());
+                    writer.WriteAttributeString("Eep", item.Eep.ToString());
+                    writer.WriteAttributeString("V1", item.V1.ToString());
+                    writer.WriteAttributeString("V2", item.V2.ToString());
+                    writer.WriteAttributeString("V3", item.V3.ToString());
+                    writer.WriteAttributeString("V4", item.V4.ToString());
+                    writer.WriteAttributeString("V5", item.V5.ToString());
+                    writer.WriteAttributeString("V6", item.V6.ToString());
+                    var ss = item.Signal.NullableToString();
+                    writer.WriteAttributeString("Signal", ss);
+                    writer.WriteAttributeString("Counter", item.Counter.NullableToString());
+
+                    writer.WriteEndElement();
+
+                }
 
                 writer.WriteEndElement();
-
+                writer.WriteEndDocument();
+                writer.Flush();
+                writer.Close();
             }
-
-            writer.WriteEndElement();
-            writer.WriteEndDocument();
-            writer.Flush();
-            writer.Close();
 
 
             // The XML refers to the schema by bare file name, so the schema is placed in the same
@@ -355,6 +358,13 @@ namespace EnOceanBacNetTool.Views
 
         private void OnRxTelegramReceived(object sender, RadioEventArgs e)
         {
+            // The log index and the item's position come from the log list, which only the UI
+            // thread changes, so a telegram from the poller is logged there.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => OnRxTelegramReceived(sender, e));
+                return;
+            }
             // e.Data has to be an RxChannel, otherwise rx is null and the next statement throws.
             var rx = e.Data as RxChannel;
             var ti = new TelegramLogItem()

@@ -28,8 +28,9 @@ namespace Nortaza.Blena
             // Get the target of the WeakReference.
             object target = this._targetReference.Target;
 
-            // Once the target has been collected, events are ignored.
-            if (target != null)
+            // Once the target has been collected, events are ignored. A static handler has no
+            // target and is always called.
+            if (target != null || _method.IsStatic)
             {
                 // Execute the callback. 
                 var callback =

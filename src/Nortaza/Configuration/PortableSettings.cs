@@ -62,8 +62,10 @@ namespace Nortaza.Configuration
                 xw.WriteAttributeString("name", property.Name);
                 xw.WriteAttributeString("serializeAs", property.Property.SerializeAs.ToString());
                 xw.WriteStartElement("value");
-                // ToString on a null value throws, which makes the whole save fail.
-                xw.WriteString(property.PropertyValue.ToString());
+                // The provider's text for the value, as the load hands it back through
+                // SerializedValue; a null value is written empty.
+                object serializedValue = property.SerializedValue;
+                xw.WriteString(serializedValue is byte[] bytes ? Convert.ToBase64String(bytes) : (string)serializedValue);
                 xw.WriteEndElement();
                 xw.WriteEndElement();
             }
@@ -85,14 +87,14 @@ namespace Nortaza.Configuration
                         if (elementName == "setting")
                         {
                             propertyName = xr.GetAttribute("name");
+                            // An empty value element has no text, so each setting starts empty.
+                            propertyValue = "";
                             // A setting without a serializeAs attribute makes Enum.Parse throw and
                             // stops the load.
                             serializeAs = (SettingsSerializeAs)Enum.Parse(typeof(SettingsSerializeAs), xr.GetAttribute("serializeAs"));
                         }
                         break;
                     case XmlNodeType.Text:
-                        // The last text seen is kept across settings, so an empty value element
-                        // gives the previous setting's value.
                         if (elementName == "value")
                         {
                             propertyValue = xr.Value;
@@ -101,9 +103,10 @@ namespace Nortaza.Configuration
                     case XmlNodeType.EndElement:
                         if (xr.Name == "setting")
                         {
-                            // An unknown setting name gives null here and the next access throws,
-                            // ending the load.
+                            // A setting name that the settings no longer define is skipped.
                             SettingsPropertyValue spv = settings.PropertyValues[propertyName];
+                            if (spv == null)
+                                break;
                             // Strings are set directly; other types go through SerializedValue so
                             // the settings provider converts them from text.
                             if (spv.Property.PropertyType.Name == "String")
@@ -144,11 +147,12 @@ namespace Nortaza.Configuration
 
         private void SettingsSavingEventHandler(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Cancelling stops the standard save to user.config; only the XML file is written.
-            e.Cancel = true;
+            // Once the XML file is written, cancelling stops the standard save to user.config; if
+            // it can't be written, the standard save keeps the settings.
             try
             {
                 SavePortable(settings, fileName);
+                e.Cancel = true;
             }
             catch (Exception)
             {

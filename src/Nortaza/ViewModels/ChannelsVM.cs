@@ -27,13 +27,14 @@ namespace Nortaza.ViewModels
 
         public ChannelVM<TData, TChannel> GetChannelVM(int chNum)
         {
-            // Both ends of IndexBounds are inclusive.
-            if (!IsIndexlWithinBounds(chNum))
+            // Both ends of IndexBounds are inclusive. They bound indexes, so the channel number is
+            // checked as its index.
+            if (!IsIndexlWithinBounds(chNum - ChannelOffset))
                 throw new ArgumentException(
-                    $"The channel number {chNum} is out of range. It must be a number from {IndexBounds.Min} to {IndexBounds.Max}.", 
+                    $"The channel number {chNum} is out of range. It must be a number from {IndexBounds.Min + ChannelOffset} to {IndexBounds.Max + ChannelOffset}.", 
                     nameof(chNum));
             // The collection is zero-based from its first element, so channel numbers are shifted
-            // by ChannelOffset; with Min 1 and offset 1, channel 1 maps to element 0.
+            // by ChannelOffset; with Min 0 and offset 1, channel 1 maps to element 0.
             return ChannelVMs[chNum - ChannelOffset];
         }
 

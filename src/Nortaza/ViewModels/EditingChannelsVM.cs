@@ -45,9 +45,8 @@ namespace Nortaza.ViewModels
                     ListBox lb = Selector;
                     if (!IsIndexlWithinBounds(newSelection))
                         return;
-                    // lb.Items is indexed with the selected channel index, which matches only
-                    // while the list shows channels in collection order.
-                    ListBoxItem lbi = lb.ItemContainerGenerator.ContainerFromItem(lb.Items[newSelection]) as ListBoxItem;
+                    // The row is found by its view model, wherever the list shows it.
+                    ListBoxItem lbi = lb.ItemContainerGenerator.ContainerFromItem(ChannelVMs[newSelection]) as ListBoxItem;
                     if (lbi != null)
                         lbi.Focus();
                 };
@@ -152,7 +151,6 @@ namespace Nortaza.ViewModels
             var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
             bw.DoWork += (s, e) =>
             {
-                this.isBusy = true;
                 restore();
             };
             bw.RunWorkerCompleted += (s, e) =>
@@ -161,6 +159,7 @@ namespace Nortaza.ViewModels
                 CommandManager.InvalidateRequerySuggested();
                 e.RaiseExceptionIfNecessary();
             };
+            this.isBusy = true;
             bw.RunWorkerAsync();
         }
 
@@ -183,7 +182,8 @@ namespace Nortaza.ViewModels
         public void Paste()
         {
             // restore channels from clipboard
-            ItemCollection displayItems = Selector.Items;
+            // The worker may not read the ListBox, so it walks a copy of its items taken here.
+            List<object> displayItems = Selector.Items.Cast<object>().ToList();
 
             int chIndex = SelectedChannelListener.FirstSelectedChannel;
             // Paste starts at the first selected channel and then walks the display order, not the
@@ -196,9 +196,6 @@ namespace Nortaza.ViewModels
                 var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
                 bw.DoWork += (s, e) =>
                 {
-                    // Set on the worker thread, so for a short moment after RunWorkerAsync the
-                    // command properties can still report not busy.
-                    this.isBusy = true;
                     TimeConsumingMemento<TData> memento = new TimeConsumingMemento<TData>();
                     document.Content.BeginUpdate();
                     try
@@ -267,6 +264,8 @@ namespace Nortaza.ViewModels
                     // cleared.
                     e.RaiseExceptionIfNecessary();
                 };
+                // Set before the worker starts, so a second command can't start another one.
+                this.isBusy = true;
                 bw.RunWorkerAsync();
             }
             else
@@ -301,7 +300,6 @@ namespace Nortaza.ViewModels
             var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
             bw.DoWork += (s, e) =>
             {
-                this.isBusy = true;
                 TimeConsumingMemento<TData> memento = new TimeConsumingMemento<TData>();
                 document.Content.BeginUpdate();
                 try
@@ -356,6 +354,7 @@ namespace Nortaza.ViewModels
                 CommandManager.InvalidateRequerySuggested();
                 e.RaiseExceptionIfNecessary();
             };
+            this.isBusy = true;
             bw.RunWorkerAsync();
         }
 
@@ -376,7 +375,8 @@ namespace Nortaza.ViewModels
 
         /// <summary>
         /// Indexes are sorted by their ListBox position; an index not shown gets -1 and sorts
-        /// first.
+        /// first. The sort runs at once, on the caller's thread, as a worker may not read the
+        /// ListBox.
         /// </summary>
         private IEnumerable<int> OrderByDisplayIndex(IEnumerable<int> items)
         {
@@ -384,7 +384,7 @@ namespace Nortaza.ViewModels
             return items.OrderBy<int, int>(index =>
             {
                 return Selector.Items.IndexOf(ChannelVMs[index]);
-            });
+            }).ToList();
         }
 
         protected abstract void ClearChannel(int chNum);

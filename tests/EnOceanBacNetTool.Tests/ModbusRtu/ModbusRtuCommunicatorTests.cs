@@ -16,9 +16,10 @@ namespace EnOceanBacNetTool.Tests.ModbusRtu
         private readonly RtuSlave _slave = new RtuSlave(17, 1100);
         private readonly ModbusRTUCommunicator _communicator;
 
+        private readonly EnOceanBacNetTool.Properties.Settings settings = new EnOceanBacNetTool.Properties.Settings();
+
         public ModbusRtuCommunicatorTests()
         {
-            var settings = new EnOceanBacNetTool.Properties.Settings();
             _communicator = new ModbusRTUCommunicator(settings);
             // Each assignment raises PropertyChanged, which the communicator maps to its port.
             settings.PortName = _slave.MasterPortName;
@@ -48,6 +49,18 @@ namespace EnOceanBacNetTool.Tests.ModbusRtu
 
             Assert.Equal(ConnectionState.Connected, _communicator.Status.ConnectionState);
             Assert.Equal(1, _communicator.Counters.Rx);
+        }
+
+        [Fact]
+        public async Task PortNameChangedWhileOpenIsReportedAndTakenAtTheNextConnect()
+        {
+            await _communicator.ConnectAsync();
+
+            settings.PortName = _slave.MasterPortName + "-renamed";
+            Assert.EndsWith("(s)", _communicator.Status.ErrorMessage);
+
+            _communicator.Disconnect();
+            await Assert.ThrowsAnyAsync<Exception>(() => _communicator.ConnectAsync());
         }
 
         [Fact]

@@ -196,7 +196,7 @@ namespace Nortaza.IO.Communication
             Counters = Counters.IncErr();
         }
 
-        private void HandleExceptionMessage(Exception e, char methodInfo)
+        protected void HandleExceptionMessage(Exception e, char methodInfo)
         {
             // An exception can carry a shorter text under the ShortMessage key in Data, which is
             // shown in preference to Message.

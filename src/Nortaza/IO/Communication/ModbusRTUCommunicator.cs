@@ -217,6 +217,8 @@ namespace Nortaza.IO.Communication
                     // successful Open, so the next attempt can open it.
                     try
                     {
+                        // A port name changed while the port was open could not be applied then.
+                        OnSettingsChanged(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(_serialPort.PortName)));
                         _serialPort.Open();
                         // One-register read right after opening; an exception here closes the
                         // port.
@@ -258,13 +260,14 @@ namespace Nortaza.IO.Communication
                 string propertyName = e.PropertyName;
 
                 // Each cast unboxes, so the stored setting must have exactly the target type. A
-                // mismatch throws InvalidCastException, the catch below swallows it, and the port
-                // keeps its old value.
+                // mismatch throws InvalidCastException, the catch below reports it in Status, and
+                // the port keeps its old value.
                 switch (propertyName)
                 {
                     case nameof(_serialPort.PortName):
                         // SerialPort throws InvalidOperationException when PortName is changed
-                        // while open. The catch swallows it, so the new name is not applied.
+                        // while open. The catch reports it, and InitConnection applies the new
+                        // name before the port opens again.
                         _serialPort.PortName = (string)SettingsProvider[propertyName];
                         Test(_serialPort.PortName, propertyName);
                         break;
@@ -296,9 +299,9 @@ namespace Nortaza.IO.Communication
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                HandleExceptionMessage(ex, 's');
             }
         }
         #endregion EventHandlers
