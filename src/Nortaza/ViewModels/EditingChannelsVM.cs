@@ -149,10 +149,7 @@ namespace Nortaza.ViewModels
         private void RestoreInBackground(Action restore)
         {
             var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
-            bw.DoWork += (s, e) =>
-            {
-                restore();
-            };
+            bw.DoWork += (s, e) => restore();
             bw.RunWorkerCompleted += (s, e) =>
             {
                 this.isBusy = false;
