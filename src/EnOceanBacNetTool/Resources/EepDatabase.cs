@@ -145,15 +145,15 @@ namespace EnOceanBacNetTool.Resources
         /// </summary>
         private static string GetEepImagePath(string index)
         {
-            int n1;
-            if (!Int32.TryParse(index, out n1))
+            int number;
+            if (!Int32.TryParse(index, out number))
             {
-                n1 = eepIconsMinIndex;
+                number = eepIconsMinIndex;
             }
 
             // Valid indices are -1 through 37. A value outside that range throws an exception
             // instead of producing a path to an image that does not exist.
-            if (n1 < eepIconsMinIndex || n1 > eepIconsMaxIndex)
+            if (number < eepIconsMinIndex || number > eepIconsMaxIndex)
             {
                 throw new ArgumentException($"The image index {index} is out of range.", nameof(index));
             }

@@ -84,11 +84,9 @@ namespace EnOceanBacNetTool.ViewModels
 				default:
 					// Zero shows only hex ("0x000"). Any other value shows its name plus three hex
 					// digits, for example "Name (0x00B)".
-					var mvv = (int)man == 0
+					this.ManufacturerName = (int)man == 0
 						? string.Format("0x{0,0:X3}", (int)man)
 						: string.Format("{0} (0x{1,0:X3})", man.ToString(), (int)man);
-
-					this.ManufacturerName = mvv;
 					break;
 			}
 			this.GenerateEvent("ManufacturerName");

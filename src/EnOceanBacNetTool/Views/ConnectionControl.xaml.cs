@@ -15,7 +15,7 @@ namespace EnOceanBacNetTool.Views
     /// </summary>
     public partial class ConnectionControl : UserControl
     {
-        private bool _canConnectAppereance = false;
+        private bool _canConnectAppearance = false;
 
         private readonly Nortaza.IO.Communication.ICommunicator _communicator = App.CurrentApp.Communicator;
         private readonly EnOceanBacNetTool.Properties.Settings settings = App.CurrentApp.SettingsProvider;
@@ -143,14 +143,14 @@ namespace EnOceanBacNetTool.Views
             PortListUpdateQuery(this, EventArgs.Empty);
         }
 
-        public bool CanConnectAppereance 
+        public bool CanConnectAppearance 
         { 
           // Reads the combo box state, which CanUpdatePorts also writes, so it returns whichever
           // of the two set it last.
           get {return ComboBox_Ports.IsEnabled;}
           set {  
                 ComboBox_Ports.IsEnabled = value;
-                _canConnectAppereance = value;
+                _canConnectAppearance = value;
               }
         }
 

@@ -246,7 +246,7 @@ namespace EnOceanBacNetTool.Views
                         newData.SerMACAddr = tbox_mac.Text;
 
                         // Values from the BacNet settings.
-                        newData.COVMode = ct<COV>(cb_CovMode.SelectedItem);
+                        newData.COVMode = ConvertItem<COV>(cb_CovMode.SelectedItem);
                         newData.InstanceNumber = (int)nbox_InstanceNum.Value;
                         newData.Timeout = (int)nbox_Timeout.Value;
                         newData.NumOfRetries = (int)nbox_NumOfRetries.Value;
@@ -255,8 +255,8 @@ namespace EnOceanBacNetTool.Views
                         newData.Description = tbox_Description.Text;
 
                         // Values from the EnOceanModule settings.
-                        newData.Repeater = ct<Repeater>(cb_Repeater.SelectedItem);
-                        newData.LEDIndication = ct<LEDIndication>(cb_LedIndication.SelectedItem);
+                        newData.Repeater = ConvertItem<Repeater>(cb_Repeater.SelectedItem);
+                        newData.LEDIndication = ConvertItem<LEDIndication>(cb_LedIndication.SelectedItem);
                     }));
 
             // The gateway call runs on the worker thread. Any exception it throws reaches the
@@ -494,7 +494,7 @@ namespace EnOceanBacNetTool.Views
         /// <typeparam name="T">The type to convert to.</typeparam>
         /// <param name="obj">The item to convert.</param>
         /// <returns>The converted item, or the default value if the item is null.</returns>
-        internal static T ct<T>(object obj)
+        internal static T ConvertItem<T>(object obj)
         {
             // A null selection yields default(T), which for an enum is its zero value. A non-null
             // item that is not a boxed T throws InvalidCastException.

@@ -236,8 +236,8 @@ namespace EnOceanBacNetTool.Views
           return;
 
         var errMsg = ex.InnerException == null ? "" : "\n" + ex.InnerException.Message;
-        string mifare_str = "There is a problem, please try again. \n\n" + ex.Message + errMsg;
-        MessageBox.Show(Application.Current.MainWindow, mifare_str, "Factory reset", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+        string errorText = "There is a problem, please try again. \n\n" + ex.Message + errMsg;
+        MessageBox.Show(Application.Current.MainWindow, errorText, "Factory reset", MessageBoxButton.OK, MessageBoxImage.Asterisk);
       }
     }
 
@@ -257,8 +257,8 @@ namespace EnOceanBacNetTool.Views
       catch (Exception ex)
       {
         var errMsg = ex.InnerException == null ? "" : "\n" + ex.InnerException.Message;
-        string mifare_str = "There is a problem, please try again. \n\n" + ex.Message + errMsg;
-        MessageBox.Show(Application.Current.MainWindow, mifare_str, "Reboot", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+        string errorText = "There is a problem, please try again. \n\n" + ex.Message + errMsg;
+        MessageBox.Show(Application.Current.MainWindow, errorText, "Reboot", MessageBoxButton.OK, MessageBoxImage.Asterisk);
       }
     }
 

@@ -13,7 +13,7 @@ namespace EnOceanBacNetTool.Views
     /// </summary>
     public partial class NewDeviceViewer : UserControl
     {
-        private DispatcherTimer timerBlick;
+        private DispatcherTimer timerBlink;
 
         public NewDeviceViewer()
         {
@@ -21,11 +21,11 @@ namespace EnOceanBacNetTool.Views
 
             // This is a one-shot timer: its tick clears the highlight and stops the timer, so each
             // detection flashes the panel for about 222 ms.
-            timerBlick = new DispatcherTimer(DispatcherPriority.Render);
-            timerBlick.Interval = TimeSpan.FromMilliseconds(222);
-            timerBlick.Tick += new EventHandler((object s, EventArgs ee) =>
+            timerBlink = new DispatcherTimer(DispatcherPriority.Render);
+            timerBlink.Interval = TimeSpan.FromMilliseconds(222);
+            timerBlink.Tick += new EventHandler((object s, EventArgs ee) =>
             {
-                StackPanel_Blick.Background = Brushes.Transparent;
+                StackPanel_Blink.Background = Brushes.Transparent;
                 (s as DispatcherTimer).Stop();
             });
         }
@@ -58,8 +58,8 @@ namespace EnOceanBacNetTool.Views
             // through the dispatcher.
             Utility.PassToUIThread(this.Dispatcher, () =>
             {
-                StackPanel_Blick.Background = new SolidColorBrush(Color.FromRgb(224, 196, 31));
-                timerBlick.Start();
+                StackPanel_Blink.Background = new SolidColorBrush(Color.FromRgb(224, 196, 31));
+                timerBlink.Start();
             });
         }
         #endregion

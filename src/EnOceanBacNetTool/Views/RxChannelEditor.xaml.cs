@@ -456,12 +456,12 @@ namespace EnOceanBacNetTool.Views
         {
             // Checked and Unchecked both land here. lrn_checked is updated before the await, so
             // UseNewDev sees the new state at once.
-            var chked = this.cb_LRN.IsChecked.Value;
-            this.lrn_checked = chked;
+            var isChecked = this.cb_LRN.IsChecked.Value;
+            this.lrn_checked = isChecked;
 
             try
             {
-                if (chked)
+                if (isChecked)
                 {
                     await Task.Run(() =>
                     {

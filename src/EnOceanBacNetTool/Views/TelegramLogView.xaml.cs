@@ -273,8 +273,7 @@ namespace EnOceanBacNetTool.Views
                     writer.WriteAttributeString("V4", item.V4.ToString());
                     writer.WriteAttributeString("V5", item.V5.ToString());
                     writer.WriteAttributeString("V6", item.V6.ToString());
-                    var ss = item.Signal.NullableToString();
-                    writer.WriteAttributeString("Signal", ss);
+                    writer.WriteAttributeString("Signal", item.Signal.NullableToString());
                     writer.WriteAttributeString("Counter", item.Counter.NullableToString());
 
                     writer.WriteEndElement();
@@ -338,8 +337,8 @@ namespace EnOceanBacNetTool.Views
                 // because it holds a reference to the current collection.
                 this.CreateNewLogItems();
 
-                LogWriter1 = new LogWriter(LogItems, this.Dispatcher);
-                LogWriter1.AfterWrite += () =>
+                Writer = new LogWriter(LogItems, this.Dispatcher);
+                Writer.AfterWrite += () =>
                 {
                     var grid = this.DataGrid_Log;
                     // A selected row pauses scrolling. With Autoscroll checked, every collection
@@ -353,7 +352,7 @@ namespace EnOceanBacNetTool.Views
             }
         }
 
-        LogWriter LogWriter1 { get; set; }
+        LogWriter Writer { get; set; }
 
 
         private void OnRxTelegramReceived(object sender, RadioEventArgs e)
@@ -393,7 +392,7 @@ namespace EnOceanBacNetTool.Views
                 Status = rx.Status,
             };
 
-            LogWriter1.Write(ti);
+            Writer.Write(ti);
         }
 
 
@@ -454,7 +453,7 @@ namespace EnOceanBacNetTool.Views
         private void MI_Clear_Click(object sender, RoutedEventArgs e)
         {
             this.UpdateAutoscroll();
-            this.LogWriter1.ClearLog();
+            this.Writer.ClearLog();
         }
 
         private void MI_Autoscroll_Checked(object sender, RoutedEventArgs e)

@@ -134,7 +134,7 @@ namespace Nortaza.Data
                     view.TextBlock_Operation.Text = info.WorkLabel + String.Format(" ({0} %)", info.Percentage);
                     view.TextBlock_Progress.Text = info.ProgressLabel;
                     // Not clamped here; the progress bar coerces values outside its range.
-                    view.ProressBar_Progress.Value = info.Percentage;
+                    view.ProgressBar_Progress.Value = info.Percentage;
                 }
             }
         }

@@ -29,7 +29,7 @@ namespace Nortaza.ViewModels
         {
             // Both ends of IndexBounds are inclusive. They bound indexes, so the channel number is
             // checked as its index.
-            if (!IsIndexlWithinBounds(chNum - ChannelOffset))
+            if (!IsIndexWithinBounds(chNum - ChannelOffset))
                 throw new ArgumentException(
                     $"The channel number {chNum} is out of range. It must be a number from {IndexBounds.Min + ChannelOffset} to {IndexBounds.Max + ChannelOffset}.", 
                     nameof(chNum));
@@ -38,7 +38,7 @@ namespace Nortaza.ViewModels
             return ChannelVMs[chNum - ChannelOffset];
         }
 
-        public bool IsIndexlWithinBounds(int index)
+        public bool IsIndexWithinBounds(int index)
         {
             if (index < IndexBounds.Min || index > IndexBounds.Max)
                 return false;

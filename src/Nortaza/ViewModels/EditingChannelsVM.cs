@@ -43,7 +43,7 @@ namespace Nortaza.ViewModels
                 {
                     int newSelection = _selectedChannelListener.FirstSelectedChannel;
                     ListBox lb = Selector;
-                    if (!IsIndexlWithinBounds(newSelection))
+                    if (!IsIndexWithinBounds(newSelection))
                         return;
                     // The row is found by its view model, wherever the list shows it.
                     ListBoxItem lbi = lb.ItemContainerGenerator.ContainerFromItem(ChannelVMs[newSelection]) as ListBoxItem;
@@ -87,7 +87,7 @@ namespace Nortaza.ViewModels
                     // are dropped silently.
                     lb.SelectedItems.Clear();
                     foreach (int item in selectedChannels)
-                        if (IsIndexlWithinBounds(item))
+                        if (IsIndexWithinBounds(item))
                             lb.SelectedItems.Add(ChannelVMs[item]);
                     if (lb.SelectedItem != null)
                         lb.ScrollIntoView(lb.SelectedItem);
@@ -186,8 +186,8 @@ namespace Nortaza.ViewModels
             // Paste starts at the first selected channel and then walks the display order, not the
             // channel numbers.
             int displayIndex = displayItems.IndexOf(ChannelVMs[chIndex]);
-            List<TChannel> chNumbers;
-            if (ClipboardXml.TryLoad(out chNumbers))
+            List<TChannel> clipboardChannels;
+            if (ClipboardXml.TryLoad(out clipboardChannels))
             {
                 List<int> newSelection = new List<int>();
                 var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
@@ -198,10 +198,10 @@ namespace Nortaza.ViewModels
                     try
                     {
                         int prog = 0;
-                        int num = chNumbers.Count;
+                        int num = clipboardChannels.Count;
 
                         // Restore selected items
-                        foreach (TChannel channel in chNumbers)
+                        foreach (TChannel channel in clipboardChannels)
                         {
                             TChannel oldChannel = ChannelVMs[chIndex].Channel;
                             // Unchanged channels are neither written nor added to the undo record.
@@ -274,15 +274,15 @@ namespace Nortaza.ViewModels
         {
             // Copy and clear channels
             IEnumerable<int> chIndexes = OrderByDisplayIndex(SelectedChannelListener.SelectedChannels);
-            List<TChannel> cuttedChannels = new List<TChannel>();
+            List<TChannel> cutChannels = new List<TChannel>();
             foreach (int item in chIndexes)
             {
                 TChannel channel = ChannelVMs[item].Channel;
-                cuttedChannels.Add(channel);
+                cutChannels.Add(channel);
             }
             // Channels are cleared only after the clipboard write succeeded, so a failed copy does
             // not lose data.
-            if (ClipboardXml.TrySave(cuttedChannels))
+            if (ClipboardXml.TrySave(cutChannels))
                 DeleteChannels(chIndexes);
         }
 

@@ -83,7 +83,7 @@ namespace EnOceanBacNetTool.Views
                 {
                     tick = 0;
                 }
-                this.ProressBar_Progress.Value = tick;
+                this.ProgressBar_Progress.Value = tick;
                 this.timer.Tag = tick;
             };
         }

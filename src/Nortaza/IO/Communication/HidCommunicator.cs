@@ -25,13 +25,13 @@ namespace Nortaza.IO.Communication
         /// </summary>
         private const int timeout = 5000;
 
-        readonly MyExample myExample;
+        readonly DeviceWatcher deviceWatcher;
         /// <summary>
         /// Keys are "Device 1", "Device 2" and so on, numbered in the order the device manager
         /// returns them. After a rescan, a key may point to a different device.
         /// </summary>
         Dictionary<string, IDevice> availabledevices;   //lists all available devices
-        private IDevice connecteddevicekeyx;
+        private IDevice connectedDevice;
         readonly List<FilterDeviceDefinition> _DeviceDefinitions = new List<FilterDeviceDefinition>
             {
                 new FilterDeviceDefinition{DeviceType = DeviceType.Hid,VendorId = 0x0483,ProductId = 0x5750},
@@ -45,18 +45,18 @@ namespace Nortaza.IO.Communication
         public HidCommunicator(ApplicationSettingsBase settingsProvider) : base(settingsProvider)
         {
             availabledevices = new Dictionary<string, IDevice>();
-            myExample = new MyExample();
+            deviceWatcher = new DeviceWatcher();
             // Fills the list before listening starts and waits at most two seconds. If the scan
             // fails within that time, the exception surfaces here as an AggregateException.
             updatelist().Wait(2000);
 
             // The list is refreshed before the event is raised, so handlers already see the new
             // DeviceList.
-            myExample.DeviceInitialized += async (s, e) => { await updatelist(); DeviceInitialized?.Invoke(this, EventArgs.Empty); };
-            myExample.DeviceDisconnected += async (s, e) => { await updatelist(); DeviceDisconnected?.Invoke(this, EventArgs.Empty); };
+            deviceWatcher.DeviceInitialized += async (s, e) => { await updatelist(); DeviceInitialized?.Invoke(this, EventArgs.Empty); };
+            deviceWatcher.DeviceDisconnected += async (s, e) => { await updatelist(); DeviceDisconnected?.Invoke(this, EventArgs.Empty); };
             // The handlers above are attached before listening starts, so the first arrival or
             // removal is not lost.
-            myExample.StartListening();
+            deviceWatcher.StartListening();
         }
 
         #endregion Constructors
@@ -86,7 +86,7 @@ namespace Nortaza.IO.Communication
         protected override void FinalizeConnection()
         {
             // Null until a device has been connected; then nothing is closed.
-            connecteddevicekeyx?.Close();
+            connectedDevice?.Close();
         }
 
         protected override async Task InitConnection()
@@ -107,8 +107,8 @@ namespace Nortaza.IO.Communication
 
                 // Throws KeyNotFoundException if the selected name is no longer in the refreshed
                 // list.
-                connecteddevicekeyx = availabledevices[SelectedDevice];
-                await connecteddevicekeyx.InitializeAsync();
+                connectedDevice = availabledevices[SelectedDevice];
+                await connectedDevice.InitializeAsync();
 
                 // A one-byte exchange right after initialization; its response is not inspected.
                 await WriteReadAsync(new byte[1] { 0x03 });
@@ -141,7 +141,7 @@ namespace Nortaza.IO.Communication
             {
                 PerformCountedOperation(() =>
                 {
-                    Task<ReadResult> task = Task.Run(async () => await connecteddevicekeyx.WriteAndReadAsync(data));
+                    Task<ReadResult> task = Task.Run(async () => await connectedDevice.WriteAndReadAsync(data));
                     // On timeout only the caller gives up after five seconds; the device call
                     // itself is not cancelled and keeps running.
                     if (!task.Wait(timeout))
@@ -174,7 +174,7 @@ namespace Nortaza.IO.Communication
             byte[] answ = new byte[0];
             try
             {
-                ReadResult res = await connecteddevicekeyx.WriteAndReadAsync(data);
+                ReadResult res = await connectedDevice.WriteAndReadAsync(data);
                 answ = res;
                 // Success and failure both go through PerformCountedOperation; on failure the
                 // caught exception is handed over as the action to throw.
@@ -216,7 +216,7 @@ namespace Nortaza.IO.Communication
         /// Polls every three seconds for matching HID devices and forwards arrivals and removals as
         /// plain events.
         /// </summary>
-        private sealed class MyExample : IDisposable
+        private sealed class DeviceWatcher : IDisposable
         {
             private const int PollMilliseconds = 3000;
             /// <summary>
@@ -233,7 +233,7 @@ namespace Nortaza.IO.Communication
             public DeviceListener DeviceListener { get; }
             public event EventHandler DeviceInitialized;
             public event EventHandler DeviceDisconnected;
-            public MyExample()
+            public DeviceWatcher()
             {
                 DeviceListener = new DeviceListener(_DeviceDefinitions, PollMilliseconds) { Logger = new DebugLogger() };
             }

@@ -69,11 +69,11 @@ namespace Nortaza.Wpf.Converters
         /// <summary>
         /// Returns true when GetResourceStream succeeds; any exception counts as "not found".
         /// </summary>
-        private bool TryFindImage(Uri uriReource)
+        private bool TryFindImage(Uri uriResource)
         {
             try
             {
-                Application.GetResourceStream(uriReource);
+                Application.GetResourceStream(uriResource);
                 return true;
             }
             catch (Exception)
