@@ -48,7 +48,7 @@ namespace EnOceanBacNetTool.ViewModels
 			this.GenerateEvent("Rorg");
 
 			// The value 9999 is shown as "NotAvailable" instead of hex.
-			if (this.data.Func == 9999)
+			if (this.data.Func == NewDevice.NotAvailable)
 			{
 				this.Func = "NotAvailable";
 			}
@@ -58,7 +58,7 @@ namespace EnOceanBacNetTool.ViewModels
 			}
 			this.GenerateEvent("Func");
 
-			if (this.data.Type == 9999)
+			if (this.data.Type == NewDevice.NotAvailable)
 			{
 				this.Type = "NotAvailable";
 			}

@@ -250,7 +250,7 @@ namespace EnOceanBacNetTool.Views
             Action action = () =>
             {
                 this._eepSelector.Rorg = this.ChannelViewModel.Eep.Rorg;
-                if (this._gateway.Data.NewDevice.Func != 9999)
+                if (this._gateway.Data.NewDevice.Func != NewDevice.NotAvailable)
                 {
                     this._eepSelector.Func = this.ChannelViewModel.Eep.Func;
                 }
@@ -258,7 +258,7 @@ namespace EnOceanBacNetTool.Views
                 {
                     this._eepSelector.Func = this.ChannelViewModel.Eep.Func;
                 }
-                if (this._gateway.Data.NewDevice.Type != 9999)
+                if (this._gateway.Data.NewDevice.Type != NewDevice.NotAvailable)
                 {
                     this._eepSelector.Type = this.ChannelViewModel.Eep.Type;
                 }
@@ -465,9 +465,9 @@ namespace EnOceanBacNetTool.Views
                 {
                     await Task.Run(() =>
                     {
-                        // Checking sends command 10 with the channel number; clearing sends
-                        // command 10 with 65535.
-                        return this._gateway.SimpleCommand(10,
+                        // Checking sends LearnMode with the channel number; clearing sends
+                        // LearnMode with 65535.
+                        return this._gateway.SimpleCommand((byte)CmdNO.LearnMode,
                             this.ChannelViewModel.ChannelNumber);
                     });
                 }
@@ -475,7 +475,7 @@ namespace EnOceanBacNetTool.Views
                 {
                     await Task.Run(() =>
                     {
-                        return this._gateway.SimpleCommand(10, 65535);
+                        return this._gateway.SimpleCommand((byte)CmdNO.LearnMode, 65535);
                     });
                 }
             }
@@ -494,9 +494,9 @@ namespace EnOceanBacNetTool.Views
             {
                 await Task.Run(() =>
                 {
-                    // The button is visible only in simulation mode. It sends command 11 for the
+                    // The button is visible only in simulation mode. It sends SendTeachIn for the
                     // shown channel.
-                    return this._gateway.SimpleCommand(11,
+                    return this._gateway.SimpleCommand((byte)CmdNO.SendTeachIn,
                         this.ChannelViewModel.ChannelNumber);
                 });
             }
