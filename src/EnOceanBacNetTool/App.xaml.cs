@@ -106,7 +106,7 @@ namespace EnOceanBacNetTool {
         }
         public static Gateway.IGateway CreateData(Gateway.IO.IDevice Device) {
             var model = new Gateway.GatewayFactory().CreateEnOceanBacNet(Device);
-            ((Gateway.IPollable)model).GetPoller().PollingInterval = 1000;
+            model.GetPoller().PollingInterval = 1000;
 
             return model;
         }

@@ -204,8 +204,8 @@ namespace EnOceanBacNetTool.Views
                 // match in the lists of the EEP shown before.
                 funcList = defaultFuncList;
                 typeList = defaultTypeList;
-                ComboBox_Func.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
-                ComboBox_Type.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
+                ComboBox_Func.ItemsSource = null;
+                ComboBox_Type.ItemsSource = null;
                 return;
             }
             this._rorg = (ComboBox_Rorg.SelectedItem as EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem).Number;
@@ -225,7 +225,7 @@ namespace EnOceanBacNetTool.Views
                 EepImage = EnOceanBacNetTool.Resources.EepDatabase.GetEepImage((byte)_rorg, (byte)_func, (byte)_type);
                 GenerateEvent("EepImage");
                 typeList = defaultTypeList;
-                ComboBox_Type.ItemsSource = (IEnumerable<EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem>)null;
+                ComboBox_Type.ItemsSource = null;
                 return;
             }
             this._func = (ComboBox_Func.SelectedItem as EnOceanBacNetTool.Resources.EepDatabase.NumberTitleItem).Number;

@@ -60,11 +60,10 @@ namespace EnOceanBacNetTool.Views
                 _gateway = null;
                 if (_document != null)
                 {
-                    var gateway = value.Content;
-                    _gateway = gateway;
+                    _gateway = value.Content;
 
                     // Changes may occur.
-                    gateway.DataRefreshed += ValuesRefreshed;
+                    _gateway.DataRefreshed += ValuesRefreshed;
 
                     // Loading also clears the changed flag, so switching documents discards
                     // unsaved edits.

@@ -192,7 +192,6 @@ namespace EnOceanBacNetTool.Views
         /// </summary>
         private bool CheckValid(out string message)
         {
-            var obj = uc_editor as DependencyObject;
             message = "";
 
             if (this.EepSelector_NewDev.ComboBox_Rorg.SelectedIndex == -1)
@@ -213,9 +212,9 @@ namespace EnOceanBacNetTool.Views
                 return false;
             }
 
-            if (!IsValid(obj))
+            if (!IsValid(uc_editor))
             {
-                if (GetMessage(obj))
+                if (GetMessage(uc_editor))
                 {
                     message = this.errorMessage;
                 }

@@ -39,6 +39,6 @@ namespace Nortaza.UndoRedo
             return Restore(target);
         }
 
-        private System.Collections.Generic.List<IMemento<T>> mementos = new System.Collections.Generic.List<IMemento<T>>();
+        private List<IMemento<T>> mementos = new List<IMemento<T>>();
     }
 }

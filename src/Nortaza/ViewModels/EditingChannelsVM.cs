@@ -378,7 +378,7 @@ namespace Nortaza.ViewModels
         private IEnumerable<int> OrderByDisplayIndex(IEnumerable<int> items)
         {
             // relative sort according to its display index
-            return items.OrderBy<int, int>(index =>
+            return items.OrderBy(index =>
             {
                 return Selector.Items.IndexOf(ChannelVMs[index]);
             }).ToList();
@@ -398,7 +398,7 @@ namespace Nortaza.ViewModels
         internal void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (Selector.SelectedItem != null)
-                SelectedChannelListener.ChangeSelection(this, Selector.SelectedItems.Cast<ChannelVM<TData, TChannel>>().Select((ChannelVM<TData, TChannel> ch) => ChannelVMs.IndexOf(ch)).ToList());
+                SelectedChannelListener.ChangeSelection(this, Selector.SelectedItems.Cast<ChannelVM<TData, TChannel>>().Select(ch => ChannelVMs.IndexOf(ch)).ToList());
         }
 
     }

@@ -19,7 +19,7 @@ namespace Nortaza.ViewModels
             gateway.DataRefreshed += OnGatewayDataRefreshed;
         }
 
-        internal IGateway Gateway => (IGateway)gateway;
+        internal IGateway Gateway => gateway;
 
         protected void DisplayBoth()
         {

@@ -45,7 +45,7 @@ namespace Nortaza.ViewModels
                 throw new ArgumentException($"The parameter can't be null.", nameof(selectedChannels));
             // Negative indexes are removed; an empty result gives FirstSelectedChannel -1, which
             // callers treat as nothing selected.
-            SelectedChannels = new ReadOnlyCollection<int>(selectedChannels.Where(ch => ch >= 0).ToList<int>());
+            SelectedChannels = new ReadOnlyCollection<int>(selectedChannels.Where(ch => ch >= 0).ToList());
             FirstSelectedChannel = SelectedChannels.Count == 0 ? -1 : SelectedChannels.First();
             OnSelectionChanged(sender);
         }

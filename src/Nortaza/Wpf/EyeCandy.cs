@@ -26,9 +26,8 @@ namespace Nortaza.Wpf
         /// </summary>
         static EyeCandy()
         {
-            var metadata = new FrameworkPropertyMetadata((object)null);
             EyeCandy.ImageProperty =
-                DependencyProperty.RegisterAttached("Image", typeof(ImageSource), typeof(EyeCandy), (PropertyMetadata)metadata);
+                DependencyProperty.RegisterAttached("Image", typeof(ImageSource), typeof(EyeCandy), new FrameworkPropertyMetadata((object)null));
         }
     }
 
