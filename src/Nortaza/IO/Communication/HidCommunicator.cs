@@ -174,8 +174,7 @@ namespace Nortaza.IO.Communication
             byte[] answ = new byte[0];
             try
             {
-                ReadResult res = await connectedDevice.WriteAndReadAsync(data);
-                answ = res;
+                answ = await connectedDevice.WriteAndReadAsync(data);
                 // Success and failure both go through PerformCountedOperation; on failure the
                 // caught exception is handed over as the action to throw.
                 PerformCountedOperation(null);
